@@ -1,0 +1,10 @@
+using Microsoft.MediaCenter.UI;
+namespace AVideoBrowser
+{
+    public class ListItem
+    {
+        public ListItem()
+        {
+        }
+    }
+}
