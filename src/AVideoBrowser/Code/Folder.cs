@@ -763,7 +763,7 @@ namespace AVideoBrowser.Code
     {
       string tstr = GetNameDate(AName1) + "~" + GetNameDate(AName2) + "~" + GetNameDate(AName3);
 
-      return ADest + AFolder.Replace("\\", "~").Replace(":", "-").Replace(".", "-") + "~" + tstr + ".jpg";
+      return ADest + AFolder.Replace(Path.DirectorySeparatorChar.ToString(), "~").Replace(":", "-").Replace(".", "-") + "~" + tstr + ".jpg";
 
     }
 

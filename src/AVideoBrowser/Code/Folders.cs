@@ -32,13 +32,13 @@ namespace AVideoBrowser.Code
       /// <summary>
       /// Finds the node for AStrFolder or creates it, creating missing ancestors recursively. E.g.
       /// with root D:\Videos, D:\Videos\Kids\Cartoons creates Kids and then Cartoons (Title
-      /// "Cartoons"). The path must contain a backslash, or the Substring call throws. Matching is
+      /// "Cartoons"). The path must contain a directory separator, or the Substring call throws. Matching is
       /// exact and case-sensitive.
       /// </summary>
       public Folder Ajout(Folder ARoot, string AStrFolder, Media AMedia)
         {
           Folder tfitem = null;
-          string tmpFolder = AStrFolder.Substring(0, AStrFolder.LastIndexOf('\\'));
+          string tmpFolder = AStrFolder.Substring(0, AStrFolder.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
           tfitem = ARoot.FindFolderByString(AStrFolder);
           if (tfitem == null)
           {
@@ -49,7 +49,7 @@ namespace AVideoBrowser.Code
             {
               tfitem.Parent = Ajout(ARoot, tmpFolder, null);
             }
-            tfitem.Title = AStrFolder.Substring(AStrFolder.LastIndexOf('\\') + 1, AStrFolder.Length - AStrFolder.LastIndexOf('\\') - 1);
+            tfitem.Title = AStrFolder.Substring(AStrFolder.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1, AStrFolder.Length - AStrFolder.LastIndexOf(System.IO.Path.DirectorySeparatorChar) - 1);
             tfitem.FullName = AStrFolder;
             tfitem.AssignInfo();
             tfitem.Parent.ListFolders.Add(tfitem);

@@ -127,7 +127,7 @@ namespace AVideoBrowser.Code
 
                 // The bitmap is opened only to read the pixel size that ChangeMode needs. It is
                 // disposed at once so the file is not held open.
-                System.Drawing .Bitmap bmp= new System.Drawing.Bitmap(_ListImagesFolder + "\\" + _ListImages[ListImagesIndex]);
+                System.Drawing .Bitmap bmp= new System.Drawing.Bitmap(System.IO.Path.GetFullPath(_ListImagesFolder + "\\" + _ListImages[ListImagesIndex]));
                 _ImgHeight=bmp.Height;
                 _ImgWidth=bmp.Width;
                 bmp.Dispose();
