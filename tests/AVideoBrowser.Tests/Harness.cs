@@ -53,7 +53,7 @@ namespace AVideoBrowser.Tests
         public MediaCenterEnvironment Env { get { return Host.MediaCenterEnvironment; } }
         public string Videos { get { return Path.Combine(Dir, "Videos"); } }
         public Folder Library { get { return Applic.Root.ListFolders.Single(); } }
-        public Media Film { get { return Library.ListMedias.Single(); } }
+        public Media Film { get { return Library.ListMedias.Single(m => m.Title == "Film"); } }
         public Media Toon { get { return (Media)Library.FindMediaByFullName(Path.Combine(Videos, "Kids", "Cartoons", "Toon.avi").ToUpper()); } }
         public Movie Matrix { get { return Find("Movies").ListMovies.Single(); } }
 
