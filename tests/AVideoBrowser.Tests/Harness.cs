@@ -56,6 +56,7 @@ namespace AVideoBrowser.Tests
         public Media Film { get { return Library.ListMedias.Single(m => m.Title == "Film"); } }
         public Media Toon { get { return (Media)Library.FindMediaByFullName(Path.Combine(Videos, "Kids", "Cartoons", "Toon.avi").ToUpper()); } }
         public Movie Matrix { get { return Find("Movies").ListMovies.Single(); } }
+        public Movie Ronin { get { return Find("Links").ListMovies.Single(); } }
 
         public Folder Find(string relative)
         {
@@ -104,6 +105,9 @@ namespace AVideoBrowser.Tests
             Write("dvdinfo/1234ABCD.xml", "<METADATA><MDR-DVD><dvdTitle>The Matrix</dvdTitle><genre>Science Fiction</genre>" +
                 "<releaseDate>1999 01 01</releaseDate><duration>136</duration><leadPerformer>Keanu Reeves, Carrie-Anne Moss</leadPerformer>" +
                 "<director>Wachowski</director><synopsis>A hacker learns the truth.</synopsis></MDR-DVD></METADATA>");
+            Write("Videos/Links/Ronin/Ronin.dvdid.xml", "<DISC><NAME>Ronin</NAME><ID>5678EF01</ID></DISC>");
+            Write("Videos/Links/Ronin/Ronin.avi", "video");
+            Write("dvdinfo/5678EF01.xml", "<METADATA><MDR-DVD><dvdTitle>Ronin</dvdTitle><genre>Action</genre></MDR-DVD></METADATA>");
             Write("outside/Clip.avi", "video");
             WriteShortcut("Videos/Links/Clip.lnk", Path.Combine(Dir, "outside") + "/", "Clip.avi");
             Applic.FolderDVDInfo = Path.Combine(Dir, "dvdinfo") + "/";

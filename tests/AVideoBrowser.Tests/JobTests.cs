@@ -38,7 +38,7 @@ namespace AVideoBrowser.Tests
             using (Harness h = new Harness())
             {
                 h.BuildLibrary();
-                Assert.Equal(4, h.Library.VideoCount);
+                Assert.Equal(5, h.Library.VideoCount);
                 Assert.Equal(1, h.Find("Kids").VideoCount);
                 Assert.Equal("Toon", h.Find("Kids/Cartoons").ListMedias.Single().Title);
                 Assert.Equal(new[] { "Kids", "Links", "Movies", "Film" }, h.Library.ListMediaItems.Select(i => i.Title));
@@ -279,6 +279,7 @@ namespace AVideoBrowser.Tests
             {
                 h.BuildLibrary();
                 h.PlayList.AddToPlayList(h.Film);
+                h.PlayList.AddToPlayList(h.Ronin);
                 Application.RunUntilIdle();
                 h.PlayList.GotoPlayList(true);
                 h.PlayList.GotoSave();
@@ -287,6 +288,7 @@ namespace AVideoBrowser.Tests
                 Assert.Equal("PlayList", Harness.Page.Name);
                 string asx = File.ReadAllText(Path.Combine(h.Dir, "playlists", "Party.asx"));
                 Assert.Contains("<Ref href = \"" + h.Film.FullName + "\"/>", asx);
+                Assert.Contains("<Ref href = \"" + h.Ronin.VideoFile + "\"/>", asx);
                 using (Bitmap cover = new Bitmap(Path.Combine(h.Dir, "playlists", "Party.jpg")))
                     Assert.Equal(new System.Drawing.Size(300, 159), cover.Size);
             }

@@ -190,11 +190,13 @@ namespace AVideoBrowser.Tests
                 list.DeleteIndex(h.Toon);
                 Assert.Equal(new[] { "Clip", "Film" }, titles());
 
+                list.AddToPlayList(h.Ronin);
+                Application.RunUntilIdle();
                 list.Shuffle();
                 Application.RunUntilIdle();
-                Assert.Equal(new[] { "Clip", "Film" }, titles().OrderBy(t => t));
+                Assert.Equal(new[] { "Clip", "Film", "Ronin" }, titles().OrderBy(t => t));
                 Assert.Equal(0, list.CurrentIndex);
-                Assert.Equal(list.ListItems[0].FullName, h.Env.Played.Last().Item2);
+                Assert.StartsWith(list.ListItems[0].FullName, (string)h.Env.Played.Last().Item2);
             }
         }
 

@@ -836,14 +836,14 @@ namespace AVideoBrowser.Code
           for (int j = 0; j < Count; j++)
           {
             LMediaItem = _ListItems[j];
-            filenames[j] = LMediaItem.FullName;
+            filenames[j] = (LMediaItem is Movie) ? ((Movie)LMediaItem).VideoFile : LMediaItem.FullName;
           }
           filenames = ShuffleStringArray(filenames);
           _ListItems.Clear();
           for (int j = 0; j < i; j++)
           {
-            // Names are upper-cased for the lookup, as in thread_LoadPlayList. Any name that
-            // FindMediaByFullName does not find is dropped, so the list can come back shorter.
+            // Names are upper-cased for the lookup, as in thread_LoadPlayList. A Movie is named
+            // by its VideoFile, which FindMediaByFullName matches.
             AddItemByName(filenames[j].ToUpper());
           }
         }
@@ -1127,7 +1127,7 @@ namespace AVideoBrowser.Code
                 for (int i = 0; i < Count; i++)
                 {
                   theMediaItem = _ListItems[i];
-                  LFullName = theMediaItem.FullName;
+                  LFullName = (theMediaItem is Movie) ? ((Movie)theMediaItem).VideoFile : theMediaItem.FullName;
                   LFilenameASX = SecurityElement.Escape(LFullName);
                   // The images of the first three entries make up the 300x159 cover. With fewer
                   // entries, the rest stay empty strings.
