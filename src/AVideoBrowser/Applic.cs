@@ -136,10 +136,11 @@ namespace AVideoBrowser
         {
             if (File.Exists(filename + ".dat")) File.Delete(filename + ".dat");
             ser.Version = "1.4.0";
-            Stream stream = File.Create(filename + ".dat");
-            BinaryFormatter bFormatter = new BinaryFormatter();      
-            bFormatter.Serialize(stream, ser);      
-            stream.Close();
+            using (Stream stream = File.Create(filename + ".dat"))
+            {
+              BinaryFormatter bFormatter = new BinaryFormatter();      
+              bFormatter.Serialize(stream, ser);      
+            }
             return true;
         }
         catch (Exception e)
@@ -741,7 +742,7 @@ namespace AVideoBrowser
         vars["Applic"] = this;
         vars["Folder"] = aFolder;
         vars["PlayList"] = _PlayList;
-        _isBusy = true;
+        IsBusy = true;
           Application.DeferredInvokeOnWorkerThread(new DeferredHandler(thread_PrepareForDisplayFolder), new DeferredHandler(Endthread_PrepareForDisplayFolder), aFolder);
         session.GoToPage(@"resx://AVideoBrowser/AVideoBrowser.Resources/Menu", vars);
     }
@@ -805,7 +806,8 @@ namespace AVideoBrowser
               BookMark(aMediaItem);
               _PlayList.IncStatPlay(_PlayList.CurrentMediaDB);
             }
-            MediaCenterEnvironment.MediaExperience.GoToFullScreen();
+            if (MediaCenterEnvironment.MediaExperience != null)
+                MediaCenterEnvironment.MediaExperience.GoToFullScreen();
         }
     }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AVideoBrowser.Code;
 using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.UI;
@@ -251,16 +253,18 @@ namespace AVideoBrowser.Tests
                 AssertPage("PlayList", "Applic", "PlayList", "Folder");
                 Assert.Equal(new[] { "Film", "Toon" }, list.ListDataSetItems.Cast<MediaItem>().Select(i => i.Title));
 
+                // No duration in the metadata: the length stays unknown.
+                h.Env.MediaExperience.MediaMetadata.Remove("Duration");
                 list.Next();
                 Assert.Equal(h.Toon.FullName, h.Env.Played.Last().Item2);
                 list.Previous();
                 Assert.Equal(0, list.CurrentIndex);
 
-                // The video ends: the next entry plays.
+                // The video ends, a few seconds before a minute of its length: the next entry plays.
                 MediaTransport transport = h.Env.MediaExperience.Transport;
-                h.Env.MediaExperience.MediaMetadata["Duration"] = "00:01:30";
+                h.Env.MediaExperience.MediaMetadata["Duration"] = "00:02:01";
                 list.SetIndex(h.Film);
-                transport.Position = TimeSpan.FromSeconds(89);
+                transport.Position = TimeSpan.FromSeconds(118);
                 transport.PlayRate = 0;
                 Application.RunUntilIdle();
                 Assert.Equal(1, list.CurrentIndex);
@@ -269,6 +273,10 @@ namespace AVideoBrowser.Tests
 
                 list.Clear();
                 Assert.Equal(0, list.Count);
+                Media clip = h.Find("Links").ListMedias.Single();
+                list.AddToPlayList(clip);
+                Application.RunUntilIdle();
+                Assert.Equal(clip.FullName, h.Env.Played.Last().Item2);
             }
         }
 
@@ -306,8 +314,11 @@ namespace AVideoBrowser.Tests
                 AssertPage("LoadPlayList", "Applic", "Folder", "PlayList");
                 Media party = h.PlayList.ListPlayList.Cast<Media>().Single();
                 Assert.Equal("Party", party.Title);
+                List<Thread> threads = new List<Thread>();
+                h.PlayList.PropertyChanged += (sender, property) => threads.Add(Thread.CurrentThread);
                 h.PlayList.LoadPlayList(party);
                 Application.RunUntilIdle();
+                Assert.All(threads, thread => Assert.Same(Application.ApplicationThread, thread));
                 Assert.Equal("PlayList", Harness.Page.Name);
                 Assert.Equal(new[] { "Toon", "Film" }, h.PlayList.ListItems.Select(i => i.Title));
                 Assert.Equal(h.Toon.FullName, h.Env.Played.Last().Item2);

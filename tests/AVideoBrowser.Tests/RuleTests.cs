@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using ALibrary.Code;
 using AVideoBrowser.Code;
 using Microsoft.MediaCenter.UI;
+using Microsoft.WindowsAPICodePack.Shell;
 using Xunit;
 
 namespace AVideoBrowser.Tests
@@ -107,10 +109,28 @@ namespace AVideoBrowser.Tests
         }
 
         [Fact]
+        public void LibrariesAreReadWhateverTheirNameOrTemplate()
+        {
+            using (Harness h = new Harness())
+            {
+                h.BuildLibrary();
+                string libraries = Path.Combine(h.Dir, "config", "Microsoft", "Windows", "Libraries");
+                File.Move(Path.Combine(libraries, "Videos.library-ms"), Path.Combine(libraries, "Vidéos.library-ms"));
+                File.WriteAllText(Path.Combine(libraries, "Général.library-ms"), "<libraryDescription/>");
+                List<string> folders = new List<string>();
+                Assert.Equal("", WLibrary.GetWinLibrary(LibraryFolderType.Videos, ref folders));
+                Assert.Equal(new[] { h.Videos }, folders);
+                Assert.Equal("", WLibrary.GetNewWinLibrary(LibraryFolderType.Videos, ref folders));
+                Assert.Equal(new[] { h.Videos }, folders);
+            }
+        }
+
+        [Fact]
         public void SearchMatchesTitleActorOrSynopsis()
         {
             using (Harness h = new Harness())
             {
+                h.Write("Videos/Other.avi", "video");
                 h.BuildLibrary();
                 Func<string, string, string[]> search = (text, mode) =>
                 {
@@ -122,6 +142,7 @@ namespace AVideoBrowser.Tests
                 Assert.Equal(new[] { "The Matrix" }, search("KEANU", "Actor"));
                 Assert.Empty(search("KEANU", "Title"));
                 Assert.Equal(new[] { "Film" }, search("LONG NIGHT", "Synopsis"));
+                Assert.Equal(new[] { "Kids" }, search("KIDS", "Synopsis"));
                 Assert.Equal(new[] { "The Matrix" }, search("HACKER", "Synopsis"));
                 Assert.Equal(new[] { "Cartoons" }, search("CART", "Title"));
             }
@@ -140,6 +161,16 @@ namespace AVideoBrowser.Tests
 
             browser.SetText(string.Concat(Enumerable.Repeat("This is one sentence of text. ", 6000)), true);
             Assert.EndsWith("\r\nText too large, remaining is truncated\r\n", browser.Page30);
+
+            List<string> changed = new List<string>();
+            browser.PropertyChanged += (sender, property) => changed.Add(property);
+            browser.SetText("Short.", true);
+            Assert.Contains("Page30", changed);
+            Assert.Contains("IsPages", changed);
+            string noPeriod = new string('x', 6000);
+            browser.SetText(noPeriod, true);
+            Assert.Equal(5000, browser.Page1.Length);
+            Assert.Equal(noPeriod + "\r\n \r\n ", browser.Page1 + browser.Page2);
         }
 
         [Fact]
@@ -189,12 +220,15 @@ namespace AVideoBrowser.Tests
                 Assert.Equal(1, list.CurrentIndex);
                 list.DeleteIndex(h.Toon);
                 Assert.Equal(new[] { "Clip", "Film" }, titles());
+                // An entry before the playing one: the index follows the playing entry.
+                list.DeleteIndex(clip);
+                Assert.Equal("Film", list.GetCurrentTitle);
 
                 list.AddToPlayList(h.Ronin);
                 Application.RunUntilIdle();
                 list.Shuffle();
                 Application.RunUntilIdle();
-                Assert.Equal(new[] { "Clip", "Film", "Ronin" }, titles().OrderBy(t => t));
+                Assert.Equal(new[] { "Film", "Ronin" }, titles().OrderBy(t => t));
                 Assert.Equal(0, list.CurrentIndex);
                 Assert.StartsWith(list.ListItems[0].FullName, (string)h.Env.Played.Last().Item2);
             }

@@ -32,8 +32,8 @@ namespace ALibrary.Code
                     lLibName = Conversion.RemoveDiacritics(lobject.Name);
                     lPos = 3;
                     ShellLibrary lol = null;
-                    // Loads each library by name, read-only.
-                    lol = ShellLibrary.Load(lLibName, true); //readonly, since it can become dirty
+                    // Loads each library by its own name, read-only.
+                    lol = ShellLibrary.Load(lobject.Name, true); //readonly, since it can become dirty
                     lPos = 4;
                     if (lol != null)
                     {
@@ -72,7 +72,7 @@ namespace ALibrary.Code
         /// </summary>
         public static string GetFolderNameLibrary(string AFolderStr)
         {
-            string lLibFolderName = Path.GetFileNameWithoutExtension(AFolderStr);
+            string lLibFolderName = Path.GetFileName(AFolderStr);
             if (AFolderStr.StartsWith(@"\\"))
             {
                 //try to get the end of the network name
@@ -80,7 +80,7 @@ namespace ALibrary.Code
                 // Case-insensitive, so shares on this computer keep the plain name.
                 if (lNetworkName.ToUpper() != Environment.MachineName.ToUpper())
                 {
-                    lLibFolderName = Path.GetFileNameWithoutExtension(AFolderStr) + " (" + @"\\" + lNetworkName + ")";
+                    lLibFolderName = Path.GetFileName(AFolderStr) + " (" + @"\\" + lNetworkName + ")";
                 }
             }
             return lLibFolderName;
@@ -108,7 +108,7 @@ namespace ALibrary.Code
                 {
                     lPos = 4;
                     fn = file.FullName; //this is the library-ms file.
-                    if (fn.Contains("-ms")) //we move the check in order to skip library-ms.library-ms, a folder with the same name
+                    if (fn.EndsWith(FileExtension)) //only the library files, not the other files in the folder and its subfolders
                     {
                         lPos = 13;
                         // One XmlDocument serves every file; Load replaces its content each time.
@@ -117,10 +117,10 @@ namespace ALibrary.Code
                         XmlNodeList mList = doc.GetElementsByTagName("templateInfo");
                         lPos = 15;
                         XmlNode mnn = mList.Item(0);
-                        string refertype = mList[0].InnerText;
+                        string refertype = (mnn == null) ? "" : mnn.InnerText;
                         lPos = 16;
                         // The templateInfo text is a registry key name whose CanonicalName must
-                        // equal the enum name. A missing key or value matches no type.
+                        // equal the enum name. A missing templateInfo, key or value matches no type.
                         string mTypes = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FolderTypes\" + refertype, "CanonicalName", string.Empty);
                         lPos = 17;
                         if (mTypes == aLibType.ToString())

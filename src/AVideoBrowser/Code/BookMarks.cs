@@ -126,10 +126,11 @@ namespace AVideoBrowser.Code
                 ser.Version = "1.0.0";
                 if (ser.PublicKeyToken == "")
                     ser.PublicKeyToken = KeyGen.EncryptDate(System.DateTime.Today);
-                Stream openFileStream = File.Create(d);
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                serializer.Serialize(openFileStream, ser);
-                openFileStream.Close();
+                using (Stream openFileStream = File.Create(d))
+                {
+                    System.Runtime.Serialization.Formatters.Binary.BinaryFormatter serializer = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    serializer.Serialize(openFileStream, ser);
+                }
 
                 return true;
             }

@@ -376,6 +376,7 @@ namespace AVideoBrowser.Code
             switch (aSearchMode)
             {
                 case "Synopsis":
+                    aSynopsis = "";
                     if (media.IsSynopsis)
                     {
                         aSynopsis = media.GetSynopsis();
@@ -415,6 +416,7 @@ namespace AVideoBrowser.Code
             switch (aSearchMode)
             {
                 case "Synopsis":
+                    aSynopsis = "";
                     if (folder.IsSynopsis)
                     {
                         aSynopsis = folder.GetSynopsis();

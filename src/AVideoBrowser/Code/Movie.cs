@@ -253,7 +253,7 @@ namespace AVideoBrowser.Code
             string[] w;
 
             w = atext.ToUpper().Split(' ');
-            if ((w[0] == "LE") || (w[0] == "LA") || (w[0] == "LES") || (w[0] == "THE") || (w[0] == "A"))
+            if ((w.Length > 1) && ((w[0] == "LE") || (w[0] == "LA") || (w[0] == "LES") || (w[0] == "THE") || (w[0] == "A")))
             {
                 c = atext.Substring(w[0].Length + 1, atext.Length - (w[0].Length + 1)).ToUpper();
             }
@@ -420,7 +420,7 @@ namespace AVideoBrowser.Code
             GetListImagesAt(FullName, "", ref CoverImg, ref BackdropImg);
 
             if (System.IO.Directory.Exists (FullName + "\\artwork") == true )
-                 GetListImagesAt(FullName, "\\artwork", ref CoverImg, ref BackdropImg);
+                 GetListImagesAt(FullName, "artwork", ref CoverImg, ref BackdropImg);
 
             this.ListImages.Sort();
 

@@ -314,7 +314,7 @@ namespace AVideoBrowser.Code
                     if (CurrentPlayState == PlayState.Stopped)
                     {
                         //End of the video stop Playing
-                        if ((_CurVideoLength != TSLeft) && (_CurVideoLength.Hours == _CurrentPos.Hours) && (_CurVideoLength.Minutes == _CurrentPos.Minutes) && ((_CurVideoLength.Seconds - _CurrentPos.Seconds <= 4)))
+                        if ((_CurVideoLength != TSLeft) && ((_CurVideoLength - _CurrentPos).TotalSeconds <= 4))
                         {
                             if (IsActive)
                             {
@@ -510,7 +510,7 @@ namespace AVideoBrowser.Code
                 try
                 {
                     MediaCenterEnvironment.MediaExperience.MediaMetadata.TryGetValue("Duration", out OBJDuration);
-                    String strValue = OBJDuration.ToString();
+                    String strValue = Convert.ToString(OBJDuration);
                     TimeSpan.TryParse(strValue, out converted);
                 } finally
                 {
@@ -729,6 +729,8 @@ namespace AVideoBrowser.Code
             Stop();
             _ListItems.Clear();
             _ListDataSet.Clear();
+            CurrentIndex = 0;
+            IsEof = false;
             GotoIndex = 0;
             Title = "";
         }
@@ -905,6 +907,8 @@ namespace AVideoBrowser.Code
             // The entry that is playing cannot be removed.
             if (IsPlaying && CurrentIndex == vPos) { return; }
             _ListDataSet.RemoveAt(vPos);
+            // The index follows the current entry when an entry before it is removed.
+            if (vPos < CurrentIndex) { CurrentIndex -= 1; }
             // After the last entry is removed, the selection moves to the new last entry.
             if (vPos >= Count) {vPos -= 1;}
             GotoIndex = vPos;
@@ -1060,7 +1064,9 @@ namespace AVideoBrowser.Code
            // With no resolver, loading does not fetch external DTDs or entities.
            doc.XmlResolver = null;
            doc.Load(aMedia.FullName);
-           Title = Path.GetFileNameWithoutExtension(aMedia.FullName);
+           // The fields are set here, on the worker thread; Endthread_LoadPlayList raises their
+           // changes on the application thread.
+           _Title = Path.GetFileNameWithoutExtension(aMedia.FullName);
            Filename = Path.GetFileName(aMedia.FullName);
            XmlNodeList  elemList = doc.GetElementsByTagName("Ref");
            for (int i = 0; i < elemList.Count; i++)
@@ -1072,7 +1078,7 @@ namespace AVideoBrowser.Code
              AddItemByName(href.ToUpper());
            }
            CurrentIndex = 0;
-           GotoIndex = 0;
+           _GotoIndex = 0;
            SetCurrentIndex(CurrentIndex);
         }
 
@@ -1081,8 +1087,11 @@ namespace AVideoBrowser.Code
             if (!IsPlaying && Count > 0)
             {
                 Play();
-                // MediaExperience is used without a null check here, right after Play.
-                MediaCenterEnvironment.MediaExperience.GoToFullScreen();
+                // MediaExperience can still be null right after Play.
+                if (MediaCenterEnvironment.MediaExperience != null)
+                {
+                    MediaCenterEnvironment.MediaExperience.GoToFullScreen();
+                }
             }
             _Applic.IsShowMessage = false;
             // This leaves the load page once the list is in place.
@@ -1144,7 +1153,7 @@ namespace AVideoBrowser.Code
                 tw.WriteLine("</Asx>");
                 tw.Close();
                 tw.Dispose();
-                string LFilenameJPG = aPlayList + strTitle + ".jpg";
+                string LFilenameJPG = aPlayList + Path.ChangeExtension(Filename, ".jpg");
                 if (File.Exists(LFilenameJPG))
                 {
                  File.Delete(LFilenameJPG);

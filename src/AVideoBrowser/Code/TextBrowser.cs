@@ -75,7 +75,7 @@ namespace AVideoBrowser.Code
             int lEndPos = 0;
             for (int i = 0; i < aText.Length; i = lEndPos)
             {
-                // Jump 5000 characters ahead, then walk back to the nearest period.
+                // Jump 5000 characters ahead, then walk back to the nearest period on this page.
                 lEndPos = lEndPos + lCount;
                 //extend to break on end of sentence or EOL
                 Boolean lextend = false;
@@ -87,6 +87,12 @@ namespace AVideoBrowser.Code
                     }
                     else if (aText.Substring(lEndPos, 1) == ".")
                     {
+                        lextend = true;
+                    }
+                    else if (lEndPos == lPos)
+                    {
+                        // No period on this page: it is cut at its full length.
+                        lEndPos = lPos + lCount - 1;
                         lextend = true;
                     }
                     else
@@ -108,8 +114,8 @@ namespace AVideoBrowser.Code
                     _Pages.Add(aText.Substring(lPos) + "\r\n \r\n ");
                 }
                 // Pages after the thirtieth are still added but have no property, so page 30
-                // carries the truncation note.
-                if (lPageCount == 30)
+                // carries the truncation note when text follows it.
+                if ((lPageCount == 30) && (lEndPos < aText.Length))
                 {
                     _Pages[29] = _Pages[29] + "\r\nText too large, remaining is truncated\r\n";
                 }
@@ -117,11 +123,18 @@ namespace AVideoBrowser.Code
                 FirePropertyChanged("Page" + lPageCount.ToString());
                 lPos = lEndPos;
             }
+            FirePropertyChanged("IsPages");
         }
 
+        /// <summary>
+        /// Notifies every page slot and IsPages, so the bindings of the emptied pages are cleared.
+        /// </summary>
         public void Clear()
         {
             _Pages.Clear();
+            for (int i = 1; i <= 30; i++)
+                FirePropertyChanged("Page" + i.ToString());
+            FirePropertyChanged("IsPages");
         }
     }
 }
