@@ -145,7 +145,7 @@ namespace AVideoBrowser
         }
         catch (Exception e)
         {
-          MediaCenterEnvironment.Dialog(e.Message, "Error ",new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) {return; });
+          MediaCenterEnvironment.Dialog(e.Message, "Error ",new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) {return; });
           if (File.Exists(filename + ".dat")) File.Delete(filename + ".dat");
           return false;
         }
@@ -314,7 +314,7 @@ namespace AVideoBrowser
         }
         catch (Exception e)
         {
-            MediaCenterEnvironment.Dialog(e.Message, "PLError @" + i.ToString(), new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+            MediaCenterEnvironment.Dialog(e.Message, "PLError @" + i.ToString(), new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
         }
     }
 
@@ -336,7 +336,7 @@ namespace AVideoBrowser
         string sRet = ALibrary.Code.WLibrary.GetNewWinLibrary(Microsoft.WindowsAPICodePack.Shell.LibraryFolderType.Videos, ref MyDirectories);
         if (sRet != "")
         {
-          MediaCenterEnvironment.Dialog(sRet, "Error getting Library folders", new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+          MediaCenterEnvironment.Dialog(sRet, "Error getting Library folders", new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
           Application.ApplicationThread.Abort();
         }
         
@@ -351,7 +351,7 @@ namespace AVideoBrowser
         sErr = Movies.AjoutRepertoire(D, ser.Root, null, this, ref count, FolderDVDInfo);
         if (sErr != "")
         {
-          MediaCenterEnvironment.Dialog(sErr, "Error",  new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult){ return;} );
+          MediaCenterEnvironment.Dialog(sErr, "Error",  new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult){ return;} );
           return false;
         }
         ISeqError = 6;
@@ -372,7 +372,7 @@ namespace AVideoBrowser
        catch (Exception e)
         {
             string MessageError = ALibrary.Code.MyTrace.SaveError(e, "BTError", sErr, ISeqError);
-            MediaCenterEnvironment.Dialog(MessageError, "Error while loading library", new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+            MediaCenterEnvironment.Dialog(MessageError, "Error while loading library", new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
             return false;
         }
        return true;
@@ -601,7 +601,7 @@ namespace AVideoBrowser
             }
             catch (Exception e)
             {
-                MediaCenterEnvironment.Dialog(e.Message, "Cannot create folder for PlayList", new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+                MediaCenterEnvironment.Dialog(e.Message, "Cannot create folder for PlayList", new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
             }
         }
         GlobalPlayList = strGlobalPlayList;
@@ -616,14 +616,14 @@ namespace AVideoBrowser
                 if (Directory.Exists(strInfoLibrary))
                     FolderDVDInfo = strInfoLibrary;
                 else
-                    MediaCenterEnvironment.Dialog(strInfoLibrary, "Cannot read Folder for lib Info ", new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+                    MediaCenterEnvironment.Dialog(strInfoLibrary, "Cannot read Folder for lib Info ", new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
 
                 Microsoft.Win32.Registry.SetValue(ListCode[4], ListCode[10], FolderDVDInfo);
                 SettingsResult += " Folder Lib Info ok";
             }
             catch(Exception e)
             {
-                MediaCenterEnvironment.Dialog(e.Message, "Cannot read Folder for lib Info "+ strInfoLibrary, new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+                MediaCenterEnvironment.Dialog(e.Message, "Cannot read Folder for lib Info "+ strInfoLibrary, new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
             }
         }
         if (strLicense != _LicenseFile)
@@ -679,7 +679,7 @@ namespace AVideoBrowser
             FirePropertyChanged("GetLicenseText");
         }
         SettingsResult = "Settings succesfully saved";
-        MediaCenterEnvironment.Dialog("Settings succesfully saved", "AvideoBrowser", new object[] { DialogButtons.Ok }, 0, true, (String)null, delegate(DialogResult dialogResult) { return; });
+        MediaCenterEnvironment.Dialog("Settings succesfully saved", "AvideoBrowser", new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult) { return; });
      }
 
      public void GoToMenu()

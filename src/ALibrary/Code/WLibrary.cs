@@ -131,11 +131,11 @@ namespace ALibrary.Code
                             for (int i = 0; i < mList2.Count; i++)
                             {
                                 lPos = 20;
-                                XmlNode mnn2 = mList2.Item(i) as XmlNode;
+                                XmlNode mnn2 = mList2.Item(i);
                                 lPos = 21;
                                 // The first child of each simpleLocation holds the location text
                                 // added to aList.
-                                XmlNode mnn3 = mnn2.ChildNodes[0] as XmlNode;
+                                XmlNode mnn3 = mnn2.ChildNodes[0];
                                 lPos = 22;
                                 string psFullName = mnn3.InnerText;
                                 lPos = 23;

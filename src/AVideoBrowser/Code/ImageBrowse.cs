@@ -204,7 +204,7 @@ namespace AVideoBrowser.Code
             }
             else
             {
-                if (_Ratio < (decimal)1.7)
+                if (_Ratio < 1.7m)
                 {
                     _SizeWidth.Width = 1228;
                 }

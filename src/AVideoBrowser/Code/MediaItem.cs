@@ -219,7 +219,7 @@ namespace AVideoBrowser.Code
         }
         public static IComparer<MediaItem> sortFullName()
         {
-            return (IComparer<MediaItem>)new sortFullNameHelper();
+            return new sortFullNameHelper();
         }
         #endregion
     }

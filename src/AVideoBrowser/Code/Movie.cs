@@ -430,7 +430,7 @@ namespace AVideoBrowser.Code
             if (BackdropImg != "")
             {
                 // A file named exactly BACKDROP keeps 0.25; "backdrop_40.jpg" gives 0.4.
-                this.BackdropAlpha = (Single)0.25;
+                this.BackdropAlpha = 0.25f;
                 string alpha = Path.GetFileNameWithoutExtension(BackdropImg).ToUpper();
                 if (alpha != "BACKDROP")
                 {

@@ -144,10 +144,10 @@ namespace AVideoBrowser.Code
 
                             // A bare number gets a unit: "120" becomes "120 min", while "2h05" is
                             // left as it is.
-                            if (movieInfo.Duration.IndexOfAny ('h'.ToString().ToCharArray())==-1 &&
-                                movieInfo.Duration.IndexOfAny('m'.ToString().ToCharArray()) == -1 &&
-                                movieInfo.Duration.IndexOfAny('H'.ToString().ToCharArray()) == -1 &&
-                                movieInfo.Duration.IndexOfAny('M'.ToString().ToCharArray()) == -1 )
+                            if (movieInfo.Duration.IndexOf('h')==-1 &&
+                                movieInfo.Duration.IndexOf('m') == -1 &&
+                                movieInfo.Duration.IndexOf('H') == -1 &&
+                                movieInfo.Duration.IndexOf('M') == -1 )
                             {
 
                                 movieInfo.Duration = movieInfo.Duration + " min";

@@ -533,7 +533,7 @@ namespace AVideoBrowser.Code
               _MaxSizeLeft.Width = 200;
             }
             else
-            if (_Ratio < (decimal)1.7) { _MaxSizeLeft.Width = 400; }
+            if (_Ratio < 1.7m) { _MaxSizeLeft.Width = 400; }
             else _MaxSizeLeft.Width = 450;
         }
 
