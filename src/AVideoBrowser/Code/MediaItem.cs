@@ -76,12 +76,12 @@ namespace AVideoBrowser.Code
                     if (ImageFileName != "")
                     {
 
-                        Image = new Image("file://" + ImageFileName, new ImageRequirements(new Size(205, 0)));
+                        Image = new Image("file://" + ImageFileName, new ImageRequirements(new Size(Const.CSizex, Const.CSizey)));
                       
                     }
                     else
                     {
-                        Image = new Image("resx://AVideoBrowser/AVideoBrowser.Resources/NoImage", new ImageRequirements(new Size(205, 0)));
+                        Image = new Image("resx://AVideoBrowser/AVideoBrowser.Resources/NoImage", new ImageRequirements(new Size(Const.CSizex, Const.CSizey)));
                     }
                 }
 
@@ -117,7 +117,7 @@ namespace AVideoBrowser.Code
                 if (_MediaDB == null)
                     GetMediaDB();
                 // Any non-zero saved position means the title can be resumed.
-                return (_MediaDB.Position!= new TimeSpan(0)); 
+                return (_MediaDB.Position!= TimeSpan.Zero); 
 
                 
             }

@@ -193,8 +193,7 @@ namespace AVideoBrowser.Code
 
         public Movie()
         {
-            List<string> _List = new List<string>();
-            _ListImages = _List;
+            _ListImages = new List<string>();
 
         }
 

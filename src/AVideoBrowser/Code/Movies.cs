@@ -14,8 +14,7 @@ namespace AVideoBrowser.Code
 
         public Movies()
         {
-            List<Movie> _Movies = new List<Movie>();
-            this._Movies = _Movies;
+            this._Movies = new List<Movie>();
          
         }
 

@@ -25,7 +25,7 @@ namespace AVideoBrowser.Code
         private Folder _FolderSelect = new Folder();
         private string _Filename = "";
         private TimeSpan _CurrentPos;
-        private TimeSpan _CurVideoLength = new TimeSpan(0);
+        private TimeSpan _CurVideoLength = TimeSpan.Zero;
         private PlayState _PreviousPlayState = PlayState.Init;
         private PlayState _CurrentPlayState = PlayState.Init;
         private AddInHost _host;
@@ -305,7 +305,6 @@ namespace AVideoBrowser.Code
                    SetBackground(IsFullScreen);
                 }
                 _CurrentPos = MediaCenterEnvironment.MediaExperience.Transport.Position;
-                TimeSpan TSLeft = new TimeSpan(0);
                 // The handler acts only on a change of play state. Repeated notifications with the
                 // same state, such as position updates, skip the block, and _PreviousPlayState is
                 // updated at its end.
@@ -314,7 +313,7 @@ namespace AVideoBrowser.Code
                     if (CurrentPlayState == PlayState.Stopped)
                     {
                         //End of the video stop Playing
-                        if ((_CurVideoLength != TSLeft) && ((_CurVideoLength - _CurrentPos).TotalSeconds <= 4))
+                        if ((_CurVideoLength != TimeSpan.Zero) && ((_CurVideoLength - _CurrentPos).TotalSeconds <= 4))
                         {
                             if (IsActive)
                             {
@@ -325,13 +324,13 @@ namespace AVideoBrowser.Code
                             }
                             else
                             {
-                                _CurrentPos = TSLeft;
+                                _CurrentPos = TimeSpan.Zero;
                                 WriteCurrentResume();
                             }
                         } else
                         //If a video time length was read correctly but was interrupted before end we do not want to write the resume position to 0
                         //we want to keep resume position assuming that we gone back about one minutes to where we can now resume playback
-                        if ((_CurVideoLength == TSLeft) && (_CurrentPos.Minutes >= 1))
+                        if ((_CurVideoLength == TimeSpan.Zero) && (_CurrentPos.Minutes >= 1))
                         {
                             if (IsActive)
                             {
@@ -505,8 +504,8 @@ namespace AVideoBrowser.Code
         {
             if (MediaCenterEnvironment.MediaExperience != null)
             {
-                Object OBJDuration = new Object();
-                TimeSpan converted = new TimeSpan(0);
+                Object OBJDuration;
+                TimeSpan converted = TimeSpan.Zero;
                 try
                 {
                     MediaCenterEnvironment.MediaExperience.MediaMetadata.TryGetValue("Duration", out OBJDuration);
