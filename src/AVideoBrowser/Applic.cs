@@ -768,7 +768,7 @@ namespace AVideoBrowser
      {
         MediaType aMediaType;
         string aMediaLocator ="";
-        if ((_PlayList.CurrentMediaDB != null) & (_PlayList.IsPlaying) & (!_PlayList.IsActive))
+        if ((_PlayList.CurrentMediaItem != null) & (_PlayList.IsPlaying) & (!_PlayList.IsActive))
         {
           _PlayList.WriteCurrentResume();
           _PlayList.Stop();
@@ -778,7 +778,7 @@ namespace AVideoBrowser
           _PlayList.Stop();
         }
         _PlayList.IsActive = false;
-        _PlayList.CurrentMediaDB = aMediaItem;
+        _PlayList.CurrentMediaItem = aMediaItem;
         aMediaType = MediaType.Video;
         aMediaLocator = aMediaItem.FullName;
         if (aMediaItem is Movie)
@@ -800,11 +800,11 @@ namespace AVideoBrowser
             System.Threading.Thread.Sleep(100);
             this.MediaCenterEnvironment.PlayMedia(aMediaType, aMediaLocator, false);
             if ((IsResume) && (MediaCenterEnvironment.MediaExperience != null))
-                MediaCenterEnvironment.MediaExperience.Transport.Position = _PlayList.CurrentMediaDB.MediaDB.Position;
+                MediaCenterEnvironment.MediaExperience.Transport.Position = _PlayList.CurrentMediaItem.MediaDB.Position;
             if (!IsResume)
             {             
               BookMark(aMediaItem);
-              _PlayList.IncStatPlay(_PlayList.CurrentMediaDB);
+              _PlayList.IncStatPlay(_PlayList.CurrentMediaItem);
             }
             if (MediaCenterEnvironment.MediaExperience != null)
                 MediaCenterEnvironment.MediaExperience.GoToFullScreen();

@@ -31,7 +31,7 @@ namespace ALibrary.Code
 
         };
 
-        private static string [] PLayListExtensions =
+        private static string [] PlayListExtensions =
         {
 
            ".ASX"            
@@ -58,7 +58,7 @@ namespace ALibrary.Code
 
         public static bool IsPlayList(string  path)
         {
-            return -1 != Array.IndexOf(DetectMedia.PLayListExtensions, System.IO.Path.GetExtension(path).ToUpperInvariant());
+            return -1 != Array.IndexOf(DetectMedia.PlayListExtensions, System.IO.Path.GetExtension(path).ToUpperInvariant());
         }
 
     }

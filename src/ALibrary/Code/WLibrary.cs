@@ -31,18 +31,17 @@ namespace ALibrary.Code
                     lPos = 2;
                     lLibName = Conversion.RemoveDiacritics(lobject.Name);
                     lPos = 3;
-                    ShellLibrary lol = null;
                     // Loads each library by its own name, read-only.
-                    lol = ShellLibrary.Load(lobject.Name, true); //readonly, since it can become dirty
+                    ShellLibrary library = ShellLibrary.Load(lobject.Name, true); //readonly, since it can become dirty
                     lPos = 4;
-                    if (lol != null)
+                    if (library != null)
                     {
                         lPos = 5;
-                        if (lol.LibraryType == aLibType)
+                        if (library.LibraryType == aLibType)
                         {
                             //match..return all folders
                             lPos = 6;
-                            foreach (var item in lol)
+                            foreach (var item in library)
                             {
                                 lPos = 7;
                                 aList.Add(item.ParsingName);
@@ -52,7 +51,7 @@ namespace ALibrary.Code
                         lPos = 9;
                         // Released on each pass, so no loaded library is held while the loop goes
                         // on.
-                        lol.Dispose();
+                        library.Dispose();
                         lPos = 10;
                         //no refresh() function or close
                     }
@@ -114,30 +113,30 @@ namespace ALibrary.Code
                         // One XmlDocument serves every file; Load replaces its content each time.
                         doc.Load(fn);
                         lPos = 14;
-                        XmlNodeList mList = doc.GetElementsByTagName("templateInfo");
+                        XmlNodeList templateInfos = doc.GetElementsByTagName("templateInfo");
                         lPos = 15;
-                        XmlNode mnn = mList.Item(0);
-                        string refertype = (mnn == null) ? "" : mnn.InnerText;
+                        XmlNode templateInfo = templateInfos.Item(0);
+                        string folderType = (templateInfo == null) ? "" : templateInfo.InnerText;
                         lPos = 16;
                         // The templateInfo text is a registry key name whose CanonicalName must
                         // equal the enum name. A missing templateInfo, key or value matches no type.
-                        string mTypes = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FolderTypes\" + refertype, "CanonicalName", string.Empty);
+                        string canonicalName = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\FolderTypes\" + folderType, "CanonicalName", string.Empty);
                         lPos = 17;
-                        if (mTypes == aLibType.ToString())
+                        if (canonicalName == aLibType.ToString())
                         {
                             lPos = 18;
-                            XmlNodeList mList2 = doc.GetElementsByTagName("simpleLocation");
+                            XmlNodeList locations = doc.GetElementsByTagName("simpleLocation");
                             lPos = 19;
-                            for (int i = 0; i < mList2.Count; i++)
+                            for (int i = 0; i < locations.Count; i++)
                             {
                                 lPos = 20;
-                                XmlNode mnn2 = mList2.Item(i);
+                                XmlNode location = locations.Item(i);
                                 lPos = 21;
                                 // The first child of each simpleLocation holds the location text
                                 // added to aList.
-                                XmlNode mnn3 = mnn2.ChildNodes[0];
+                                XmlNode url = location.ChildNodes[0];
                                 lPos = 22;
-                                string psFullName = mnn3.InnerText;
+                                string psFullName = url.InnerText;
                                 lPos = 23;
                                 aList.Add(psFullName);
                                 lPos = 24;

@@ -437,7 +437,7 @@ namespace AVideoBrowser.Code
         }
     }
 
-    public void Clear()
+    public new void Clear()
     {
       base.Clear();
       this.ListMovies.Clear();
@@ -539,43 +539,43 @@ namespace AVideoBrowser.Code
     {
         // Sorts the lists and fills ListMediaItems with subfolders and then media. Movies are not
         // added. The list is appended to, not rebuilt, so a second call duplicates entries. Errors
-        // are shown in a dialog, with estape naming the step.
-        int estape=0;
+        // are shown in a dialog whose title names the step reached.
+        int step=0;
 
         try
         {
-            estape = 1;
+            step = 1;
             if (this.ListFolders != null)
             {
                 this.ListFolders.Sort();
             }
-            estape = 2;
+            step = 2;
             if (this.ListMedias != null)
             {
                 this.ListMedias.Sort();
             }
-            estape = 3;
+            step = 3;
             if (this.ListMovies != null)
             {
                 this.ListMovies.Sort();
             }
-            estape = 4;
+            step = 4;
             foreach (Folder folder in ListFolders)
             {
                 this._ListMediaItems.Add(folder);
             }
-            estape = 5;
+            step = 5;
             foreach (Media media in ListMedias)
             {
                 this._ListMediaItems.Add(media);
             }
-            estape = 6;
+            step = 6;
             if (!String.IsNullOrEmpty(this.FullName))
             {
                 GetListImages();
             }
             // For searching, preparing the top folder is enough
-            estape = 7;
+            step = 7;
             if (!IsTopOnly)
             {
                 foreach (Folder folder in ListFolders)
@@ -586,12 +586,12 @@ namespace AVideoBrowser.Code
                     }
                 }
             }
-            estape = 8;
+            step = 8;
         }
-        catch (Exception clickException)
+        catch (Exception e)
         {
-            aApplic.MediaCenterEnvironment.Dialog(clickException.Message,
-            ("Preparing for folder step=" + estape.ToString() + " name=" + this.Title),
+            aApplic.MediaCenterEnvironment.Dialog(e.Message,
+            ("Preparing for folder step=" + step.ToString() + " name=" + this.Title),
             new object[] { DialogButtons.Ok }, 0, true, null, delegate(DialogResult dialogResult)
                         {
                             return;
@@ -776,14 +776,14 @@ namespace AVideoBrowser.Code
     /// </summary>
     public void AssignPictureFilename(string ATmpFolder, ref int ctr, Applic aApplic)
     {
-      Folder _Image = GetFolderImageBackdrop();
-      if (_Image != null)
+      Folder backdropFolder = GetFolderImageBackdrop();
+      if (backdropFolder != null)
       {
-        if (_Image != this)
+        if (backdropFolder != this)
         {
           // The backdrop of an ancestor is inherited, together with its alpha.
           IsBackdrop = true;
-          BackdropAlpha = _Image.BackdropAlpha;
+          BackdropAlpha = backdropFolder.BackdropAlpha;
         }
       }
       foreach (Folder folder in this.ListFolders)
@@ -859,14 +859,14 @@ namespace AVideoBrowser.Code
       if (Is1xImage)
       {
         int NewImgWidth = 0;
-        int NewImgHeigth = 0;
+        int NewImgHeight = 0;
         string dest = GetLocalFilename(ATmpFolder, FullName, ImageFileName, "", "");
 
         // The cache name changes with the source files' dates, so an existing file is reused as
         // is.
         if (!File.Exists(dest))
         {
-          ALibrary.Code.ScreenUtil.MakeThumbnail(300, 159, ImageFileName, dest, out NewImgWidth, out NewImgHeigth);
+          ALibrary.Code.ScreenUtil.MakeThumbnail(300, 159, ImageFileName, dest, out NewImgWidth, out NewImgHeight);
         }
         ImageFileName = dest;
         return;

@@ -126,11 +126,11 @@ namespace AVideoBrowser.Code
 
                 this.Version = "1.0.0";
 
-                Stream mytream = File.Create(_fileid);
+                Stream stream = File.Create(_fileid);
                 BinaryFormatter bf = new BinaryFormatter();
-                bf.Serialize(mytream, this);
+                bf.Serialize(stream, this);
 
-                mytream.Close();
+                stream.Close();
                 return true;
             }
             catch (Exception )

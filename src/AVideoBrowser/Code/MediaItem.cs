@@ -21,7 +21,7 @@ namespace AVideoBrowser.Code
         private MediaDB _MediaDB;
         [NonSerialized]
         private Image _Image;
-        ////not serilizable
+        // not serializable
         [NonSerialized]
         private bool _IsBookMark;
         [NonSerialized]

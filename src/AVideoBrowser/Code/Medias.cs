@@ -30,20 +30,20 @@ namespace AVideoBrowser.Code
         // Check if the directory exists
         if (dirInfo.Exists == false)
               return "";
-        // estape records the last step reached, so the number in the error text shows where the
+        // step records the last step reached, so the number in the error text shows where the
         // scan stopped.
-        int estape = 0;
+        int step = 0;
         FileInfo[] files;
         try
         {
           // The whole listing is fetched up front, so one unreadable subfolder throws here and
           // nothing under AStrFolder is added.
           files = dirInfo.GetFiles("*.*", SearchOption.AllDirectories);
-          estape = 1;
+          step = 1;
         }
         catch(Exception e)
         {
-          rt = "ARError @ " + AStrFolder + " \n>" + estape.ToString() + "\n>" + e.Message;
+          rt = "ARError @ " + AStrFolder + " \n>" + step.ToString() + "\n>" + e.Message;
           string tmpFolder = Environment.GetEnvironmentVariable("TEMP") + "\\AVideoBrowserData";
           ALibrary.Code.FileUtil.SaveStringToFile(rt, tmpFolder + "\\ARError.txt");
           return rt;
@@ -57,12 +57,12 @@ namespace AVideoBrowser.Code
             string tfile = info2.FullName;
             _FullName = tfile;
             bool isShortcut = false;
-            estape = 2;
+            step = 2;
             if (aLoadMediaEvent != null)
             {
               aLoadMediaEvent(info2.FullName);
             }
-            estape = 3;
+            step = 3;
             ctr++;
             // The title is refreshed only every 100 files (at 100, 200, ...) to keep UI updates
             // cheap.
@@ -72,13 +72,13 @@ namespace AVideoBrowser.Code
             }
             if (ALibrary.Code.DetectMedia.IsShortcut(info2.FullName))
             {
-                estape = 4;
+                step = 4;
                 isShortcut = true;
                 // From here on tfile is the shortcut target. Folder placement still uses info2,
                 // which is the shortcut's own location.
                 tfile = ALibrary.Code.SLink.ResolveShortcut(info2.FullName);
 
-                estape = 5;
+                step = 5;
                 if (!ALibrary.Code.DetectMedia.IsMediaFile(tfile))
                 {
                   Folder fitem2;
@@ -86,32 +86,32 @@ namespace AVideoBrowser.Code
                   // Handling shortcut
                   if (Directory.Exists(tfile + "\\VIDEO_TS\\") | File.Exists(tfile + "\\VIDEO_TS.IFO"))
                   {
-                    estape = 6;
+                    step = 6;
                     // The movie is filed under the folder that holds the shortcut, not under the
                     // target's folder.
                     Folder tFolder = ARoot.ListFolders.Ajout(ARoot, info2.DirectoryName, null);
-                    estape = 7;
+                    step = 7;
                     tFolder.ListMovies.AjoutRepertoireDvd(tfile, tFolder, false, FolderDVDInfo);
-                    estape = 8;
+                    step = 8;
                   }
                   else
                   {
-                    estape = 9;
+                    step = 9;
                     DirectoryInfo dirInfo2 = new DirectoryInfo(tfile);
-                    estape = 10;
+                    step = 10;
                     // A target folder holding any *.dvdid.xml file is also treated as a single
                     // movie.
                     if (dirInfo2.Exists && dirInfo2.GetFiles("*.dvdid.xml", SearchOption.TopDirectoryOnly).GetLength(0) > 0)
                     {
-                      estape = 11;
+                      step = 11;
                       fitem2 = ARoot.ListFolders.Ajout(ARoot, info2.DirectoryName, null);
-                      estape = 12;
+                      step = 12;
                       rt = fitem2.ListMovies.AjoutRepertoireDvd(tfile, fitem2, false, FolderDVDInfo);
                       // A failed movie only changes the title text and the scan goes on. The
                       // method still returns "" at the end.
                       if(rt != "")
                           aApplic.TitleProcess = "Error with " + tfile;
-                      estape = 14;
+                      step = 14;
                     }
 
                   }
@@ -125,31 +125,31 @@ namespace AVideoBrowser.Code
             if (tfile.ToUpper().EndsWith("DVDID.XML"))
             {
                 // Handling directory movie
-                estape = 15;
+                step = 15;
                 Folder fitem3 = ARoot.ListFolders.Ajout(ARoot, info2.Directory.Parent.FullName, null);
-                estape = 16;
+                step = 16;
                 rt = fitem3.ListMovies.AjoutRepertoireDvd(info2.DirectoryName, fitem3, false, FolderDVDInfo);
                 if(rt != "")
                     aApplic.TitleProcess = "Error with " + tfile;
 
-                estape = 17;
+                step = 17;
             }
             else if (ALibrary.Code.DetectMedia.IsMediaFile(tfile))
             {
-                estape = 18;
+                step = 18;
                 // A video with a sibling of the same name, e.g. Film.avi next to Film.dvdid.xml,
                 // is skipped because the xml file already produced the movie.
                 if (!File.Exists(Path.GetDirectoryName(tfile) + "\\" + Path.GetFileNameWithoutExtension(tfile) + ".dvdid.xml"))
                 {
                     Media item = new Media();
-                    estape = 19;
+                    step = 19;
                     item.Title = Path.GetFileNameWithoutExtension(tfile);
-                    estape = 20;
+                    step = 20;
                     item.FullName = tfile;
                     // Ajout also adds the media to the folder's list and raises the video counts
                     // up the parent chain.
                     item.Folder = ARoot.ListFolders.Ajout(ARoot, Path.GetDirectoryName(info2.FullName), item);
-                    estape = 21;
+                    step = 21;
                     // For a shortcut, info2 describes the link file and not the video, so it isn't
                     // passed.
                     if (isShortcut)
@@ -164,7 +164,7 @@ namespace AVideoBrowser.Code
         }
         catch (Exception e)
         {
-          rt = "ARError @ " + _FullName + " \n>" + estape.ToString() + "\n>" + e.Message;
+          rt = "ARError @ " + _FullName + " \n>" + step.ToString() + "\n>" + e.Message;
           string tmpFolder = Environment.GetEnvironmentVariable("TEMP") + "\\AVideoBrowserData";
           ALibrary.Code.FileUtil.SaveStringToFile(rt, tmpFolder + "\\ARError.txt");
           return rt;

@@ -87,7 +87,7 @@ namespace AVideoBrowser.Code
             set { _GlobalPlayList = value; }
         }
 
-        public MediaItem CurrentMediaDB
+        public MediaItem CurrentMediaItem
         {
             get { return _CurrentMediaItem; }
             set { _CurrentMediaItem = value; }
@@ -1007,8 +1007,8 @@ namespace AVideoBrowser.Code
             {
                // Only .asx files directly in the folder are listed, and they are sorted
                // afterwards.
-               FileInfo[] floppyFiles = fldr.GetFiles("*.asx", SearchOption.TopDirectoryOnly);
-               foreach (FileInfo f in floppyFiles)
+               FileInfo[] asxFiles = fldr.GetFiles("*.asx", SearchOption.TopDirectoryOnly);
+               foreach (FileInfo f in asxFiles)
                {
                    string fName = f.FullName;
                    Media video = new Media();
